@@ -86,7 +86,7 @@ namespace ElreVan.Policy
             Tracer.LogEntrace(filePath);
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(filePath);
+            using (Stream stream = File.OpenRead(filePath)) doc.Load(stream);
 
             XmlElement packagesNode = doc.DocumentElement;
             // A missing Version attribute throws a NullReferenceException and a non-numeric one a
@@ -183,7 +183,7 @@ namespace ElreVan.Policy
                     bool writeSubKeyVersion = false;  // Mark whether to write package version.
 
                     // package xml path
-                    string packageFilePath = Path.Combine(Path.GetDirectoryName(this.FilePath), pair.Value.PackageGuid.ToString() + ".xml");
+                    string packageFilePath = Path.Combine(Directory.GetParent(this.FilePath).FullName, pair.Value.PackageGuid.ToString() + ".xml");
 
                     // create package
                     PackageCore package = new PackageCore();
@@ -257,7 +257,8 @@ namespace ElreVan.Policy
         {
             Tracer.LogEntrace(userSid);
 
-		    string result = Path.Combine( Environment.SystemDirectory, @"MassDeployer\Client\Cache");
+		    // Made full, as Mono's system folder is empty and its file checks miss relative paths.
+		    string result = Path.GetFullPath(Path.Combine( Environment.SystemDirectory, @"MassDeployer\Client\Cache"));
 		    // Throws if userSid is null; empty selects the computer cache folder.
 		    if(userSid.Equals(string.Empty))
 		        result=Path.Combine(result, "Computer");

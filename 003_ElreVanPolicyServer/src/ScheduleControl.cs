@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-using ElreVan.Package;
+using ElreVan.Policy;
 namespace ElreVan.Policy.Server {
     public partial class ScheduleControl : UserControl {
         /// <summary>
@@ -24,13 +24,13 @@ namespace ElreVan.Policy.Server {
                 // Any state not matched by the first three buttons maps to RunUntilSuccess, so
                 // exactly one type is always written.
                 if (rbRunOnce.Checked)
-                    mySchedule.MyScheduleType = ElreVan.Package.ScheduleType.Once;
+                    mySchedule.MyScheduleType = ElreVan.Policy.ScheduleType.RunOnce;
                 else if(rbRunOnlyIfNetworkNotReachable.Checked)
-                    mySchedule.MyScheduleType = ElreVan.Package.ScheduleType.RunOnlyIfNetworkNotReachable;
+                    mySchedule.MyScheduleType = ElreVan.Policy.ScheduleType.RunOnlyIfNetworkNotReachable;
                 else if (rbRunRegularly.Checked)
-                    mySchedule.MyScheduleType = ElreVan.Package.ScheduleType.Regularly;
+                    mySchedule.MyScheduleType = ElreVan.Policy.ScheduleType.RunRegularly;
                 else
-                    mySchedule.MyScheduleType = ElreVan.Package.ScheduleType.RunUntilSuccess;
+                    mySchedule.MyScheduleType = ElreVan.Policy.ScheduleType.RunUntilSuccess;
 
                 mySchedule.RefreshCycle = cbRefreshCycle.Checked;
                 mySchedule.RunEvenIfNetworkNotReachable = cbRunEvenIfNetworkNotReachable.Checked;
@@ -50,7 +50,7 @@ namespace ElreVan.Policy.Server {
         /// initialize the control
         /// </summary>
         /// <param name="schedule"></param>
-        public void Initialize(ElreVan.Package.Schedule schedule) {
+        public void Initialize(ElreVan.Policy.Schedule schedule) {
             // Kept by reference; no copy is made.
             this.mySchedule = schedule;
             refreshControl();
@@ -62,10 +62,10 @@ namespace ElreVan.Policy.Server {
             // Any type other than the three named cases, including RunOnlyIfNetworkNotReachable,
             // selects that radio button.
             switch (this.mySchedule.MyScheduleType) {
-                case ScheduleType.Once:
+                case ScheduleType.RunOnce:
                     rbRunOnce.Checked = true;
                     break;
-                case ScheduleType.Regularly:
+                case ScheduleType.RunRegularly:
                     rbRunRegularly.Checked = true;
                     break;
                 case ScheduleType.RunUntilSuccess:

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using ElreVan.Package;
+using ElreVan.Policy;
 namespace ElreVan.Policy.Server
 {
     public partial class TargetControl : UserControl
@@ -15,7 +15,7 @@ namespace ElreVan.Policy.Server
         /// Built fresh on every read from the current selection; the name is the combo box text as
         /// typed, not checked against the list.
         /// </summary>
-        public Package.Target PackageTarget {
+        public Target PackageTarget {
             get {
                 ConfigurationType confType = ConfigurationType.Computer;
                 if (rbptUser.Checked)

@@ -16,7 +16,7 @@ namespace ElreVan.Policy.Utilities
 
             //copy all the files
             foreach (string file in Directory.GetFiles(sourceFolderPath))
-                File.Copy(file, Path.Combine(destinationFolderPath, Path.GetFileName(file)));
+                File.Copy(file, Path.Combine(destinationFolderPath, Path.GetFileName(file)), true);
 
             //call recursively for each directory
             foreach (string folder in Directory.GetDirectories(sourceFolderPath))
