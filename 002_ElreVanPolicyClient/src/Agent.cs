@@ -309,7 +309,7 @@ namespace ElreVan.Policy.Client
         static public void RemoveScheduleRegistry(string userSid, string outOfScopeGuid)
         {
             Tracer.LogEntrace(userSid, outOfScopeGuid);
-            RegistryKey root = Registry.LocalMachine.OpenSubKey(Packages.GetSchedulePath(userSid), true);
+            RegistryKey root = Registry.LocalMachine.CreateSubKey(Packages.GetSchedulePath(userSid));
             root.DeleteSubKey(outOfScopeGuid, false);
             root.Close();
             Tracer.LogExit();
