@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using ElreVan.Policy;
+using ElreVan.Policy.Client;
 using Microsoft.Win32;
 using Xunit;
 
@@ -120,9 +124,11 @@ namespace ElreVan.Tests
         [Fact]
         public void A_package_dropped_from_the_list_is_cleaned_up_and_forgotten()
         {
-            domain.AddPackage(TestDomain.DomainFolder, "kept", TestDomain.NewSchedule(ScheduleType.RunOnce));
+            Guid kept = domain.AddPackage(TestDomain.DomainFolder, "kept", TestDomain.NewSchedule(ScheduleType.RunOnce));
             Guid first = domain.AddPackage(TestDomain.DomainFolder, "first", TestDomain.NewSchedule(ScheduleType.RunOnce));
             Guid second = domain.AddPackage(TestDomain.DomainFolder, "second", TestDomain.NewSchedule(ScheduleType.RunOnce));
+            // Listed for OU rnd too, the kept package counts once.
+            domain.AddPackage(TestDomain.RndFolder, "kept", TestDomain.NewSchedule(ScheduleType.RunOnce), null, kept);
             TestDomain.Run("Startup");
 
             Packages list = new Packages(Path.Combine(TestDomain.ShareRoot, TestDomain.DomainFolder, "Computer", "Packages.xml"));
@@ -136,6 +142,21 @@ namespace ElreVan.Tests
             {
                 Assert.False(TestDomain.KeyExists(CacheKey + @"\AppliedHistory\" + dropped));
                 Assert.False(File.Exists(TestDomain.CacheFile(dropped)));
+            }
+        }
+
+        [Fact]
+        public void Only_an_instance_started_earlier_makes_a_new_one_wait()
+        {
+            string name = Process.GetCurrentProcess().ProcessName;
+            File.Copy("/bin/sleep", name);
+            MethodInfo isAlreadyRunning = typeof(Agent).Assembly.GetType("ElreVan.Policy.Client.Program").GetMethod("IsProcessAlreadyRunning");
+            using (Process later = Process.Start(Path.GetFullPath(name), "10"))
+            {
+                while (Process.GetProcessesByName(name).Length < 2)
+                    Thread.Sleep(10);
+                Assert.False((bool)isAlreadyRunning.Invoke(null, null));
+                later.Kill();
             }
         }
 

@@ -76,13 +76,15 @@ namespace ElreVan.Tests
 
         /// <summary>
         /// Writes a package file whose deploy command logs "name" and whose cleanup logs
-        /// "name removed" to ran.log in the working folder, and lists it in Packages.xml.
+        /// "name removed" to ran.log in the working folder, and lists it in Packages.xml, under a
+        /// new GUID unless one is given.
         /// </summary>
-        public Guid AddPackage(string targetFolder, string name, Schedule schedule, string deployScript = null)
+        public Guid AddPackage(string targetFolder, string name, Schedule schedule, string deployScript = null, Guid guid = default(Guid))
         {
             string folder = Path.Combine(ShareRoot, targetFolder, "Computer");
             Directory.CreateDirectory(folder);
-            Guid guid = Guid.NewGuid();
+            if (guid == Guid.Empty)
+                guid = Guid.NewGuid();
             WritePackageFile(Path.Combine(folder, guid + ".xml"), schedule,
                 new[] { Shell(deployScript ?? "echo " + name + " >> ran.log") }, new[] { Shell("echo " + name + " removed >> ran.log") });
             Packages packages = new Packages(Path.Combine(folder, "Packages.xml"));

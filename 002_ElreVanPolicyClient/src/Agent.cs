@@ -183,6 +183,8 @@ namespace ElreVan.Policy.Client
            
                 string loggedOnMemberDN;
                 string memberSid;
+                try
+                {
                 // Environment.UserName reflects the impersonated user here, not the agent's own
                 // account.
                 DomainUtility.getUserDNAndSid(Environment.UserName, Environment.UserDomainName, out loggedOnMemberDN, out memberSid);
@@ -197,9 +199,13 @@ namespace ElreVan.Policy.Client
                 else
                     packagesList = GetUserPackages(true, loggedOnMemberDN);
 
-                // Reverted before executing packages, so package execution and cleanup run under
-                // the agent's own account.
+                }
+                finally
+                {
+                // Reverted before executing packages, also when the lookup throws, so package
+                // execution and cleanup run under the agent's own account.
                 AdvApi32.RevertImpersonation();
+                }
                 foreach (Packages pgs in packagesList)
                 {
                     if (pgs.isModified(memberSid))
@@ -333,6 +339,7 @@ namespace ElreVan.Policy.Client
                     // Subkey names are unique within one key, so Add cannot hit a duplicate.
                     scheduledPkgs.Add(keyName, pkg);
                 }
+                root.Close();
 
             }
             Tracer.LogExit();
@@ -361,8 +368,8 @@ namespace ElreVan.Policy.Client
             {
                 foreach (KeyValuePair<Guid, PackageInfo> pkgInfo in pgs.PackageInfos)
                 {
-                    // Add throws if two Packages files list the same package GUID.
-                    currentPackageList.Add(pkgInfo.Key.ToString(), 0);
+                    // Two Packages files may list the same package GUID; it counts once.
+                    currentPackageList[pkgInfo.Key.ToString()] = 0;
                 }
             }
             Tracer.LogExit();
@@ -382,6 +389,7 @@ namespace ElreVan.Policy.Client
                 {
                     appliedPackageList.Add(keyName, 0);
                 }
+                root.Close();
 
             }
             Tracer.LogExit();

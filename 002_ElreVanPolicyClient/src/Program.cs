@@ -25,8 +25,8 @@ namespace ElreVan.Policy.Client
                     {
 
                         Tracer.Log("Waiting for the other instance to stop....");
-                        // Waits a fixed five minutes once, not a loop; only a second still-running
-                        // instance makes this one quit.
+                        // Waits a fixed five minutes once, not a loop; only an earlier instance
+                        // still running then makes this one quit.
                         System.Threading.Thread.Sleep(new TimeSpan(0, 5, 0));
                         if (IsProcessAlreadyRunning())
                         {
@@ -71,12 +71,14 @@ namespace ElreVan.Policy.Client
             bool isAlreadyExist = false;
             Tracer.LogEntrace();
             Process current = Process.GetCurrentProcess();
-            // Matching by process name counts this process too, so more than one means another
-            // instance; any unrelated process with the same name also counts.
+            // Matching by process name, only an instance started before this one counts, so of two
+            // instances started together the later one waits; any unrelated process with the same
+            // name also counts.
             Process[] processes = Process.GetProcessesByName(current.ProcessName);
-            if (processes.Length > 1)
+            foreach (Process process in processes)
             {
-                isAlreadyExist = true;
+                if (process.StartTime < current.StartTime || (process.StartTime == current.StartTime && process.Id < current.Id))
+                    isAlreadyExist = true;
             }
           
             Tracer.LogExit(isAlreadyExist);
