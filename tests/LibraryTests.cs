@@ -47,8 +47,11 @@ namespace ElreVan.Tests
             Assert.False(command.Execute());
             Assert.Equal("b", File.ReadAllText("tree/sub/b.txt"));
 
-            // A rerun copies over what the last run left.
+            // A rerun copies over what the last run left, and the program's path may name
+            // environment variables.
             command.SuccessCode = "";
+            Environment.SetEnvironmentVariable("EVTEST_BIN", "/bin");
+            command.Executer = "%EVTEST_BIN%/sh";
             Assert.True(command.Execute());
         }
 

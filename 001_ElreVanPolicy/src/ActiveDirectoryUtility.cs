@@ -28,10 +28,11 @@ namespace ElreVan.Policy
                 searchRootDE = new DirectoryEntry(GetLDAPPathFromDN(searchRoot));
             }
 
-            DirectorySearcher search = new System.DirectoryServices.DirectorySearcher(searchRootDE, filter);
-
+            using (searchRootDE)
+            using (DirectorySearcher search = new System.DirectoryServices.DirectorySearcher(searchRootDE, filter))
             // FindAll with no size limit set returns the server's default page size at most.
-            foreach (SearchResult result in search.FindAll())
+            using (SearchResultCollection results = search.FindAll())
+            foreach (SearchResult result in results)
             {
                 DNList.Add(result.Properties["distinguishedName"][0].ToString());
             }

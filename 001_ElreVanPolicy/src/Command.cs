@@ -133,7 +133,7 @@ namespace ElreVan.Policy
             Copy();
 
             //actually execute 
-            returnCode = ProcessClass.Execute(Executer, Environment.ExpandEnvironmentVariables(Arguments), TimeSpan.FromHours(1), RunInteractively);
+            returnCode = ProcessClass.Execute(Environment.ExpandEnvironmentVariables(Executer), Environment.ExpandEnvironmentVariables(Arguments), TimeSpan.FromHours(1), RunInteractively);
 
             // The result is also kept in returnCode so ShouldProceed can reuse it without running
             // again.

@@ -189,14 +189,19 @@ namespace ElreVan.Policy
                     PackageCore package = new PackageCore();
 
                     // The package file is read while impersonating the logged-on user, so it is
-                    // read with that user's rights; the revert below must always follow.
+                    // read with that user's rights; the revert below always follows.
                     if (!string.IsNullOrEmpty(userSid))
                         AdvApi32.ImpersonateUser(WTSWrapper.GetUserToken());
 
-                    package.LoadXml(packageFilePath);
-
-                    if (!string.IsNullOrEmpty(userSid))
-                        AdvApi32.RevertImpersonation();
+                    try
+                    {
+                        package.LoadXml(packageFilePath);
+                    }
+                    finally
+                    {
+                        if (!string.IsNullOrEmpty(userSid))
+                            AdvApi32.RevertImpersonation();
+                    }
 
                     bool executeDeployResult = false;
 

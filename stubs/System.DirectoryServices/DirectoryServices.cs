@@ -1,6 +1,8 @@
 // Stand-in for the members of System.DirectoryServices that this project calls. Windows binds
 // them to the domain's Active Directory; Mono cannot bind the serverless paths the project builds.
 // Here the directory is an LDIF file named by the environment variable MASSDEPLOYER_DIRECTORY.
+// Nothing holds a connection, since the file is read anew at every call, so Dispose has nothing
+// to release.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +43,7 @@ namespace System.DirectoryServices
         }
     }
 
-    public class DirectoryEntry
+    public class DirectoryEntry : System.ComponentModel.Component
     {
         private readonly PropertyCollection properties;
 
@@ -99,10 +101,17 @@ namespace System.DirectoryServices
         }
     }
 
+    public class SearchResultCollection : List<SearchResult>, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
     /// <summary>
     /// Searches the subtree of its root with one equality filter such as "(objectcategory=computer)".
     /// </summary>
-    public class DirectorySearcher
+    public class DirectorySearcher : System.ComponentModel.Component
     {
         private readonly DirectoryEntry searchRoot;
         private readonly string filter;
@@ -113,11 +122,11 @@ namespace System.DirectoryServices
             this.filter = filter;
         }
 
-        public List<SearchResult> FindAll()
+        public SearchResultCollection FindAll()
         {
             string[] assertion = filter.Trim('(', ')').Split(new char[] { '=' }, 2);
             string rootDN = (string)searchRoot.Properties["distinguishedName"].Value;
-            List<SearchResult> results = new List<SearchResult>();
+            SearchResultCollection results = new SearchResultCollection();
             foreach (PropertyCollection entry in LdifFile.Read())
             {
                 string dn = (string)entry["distinguishedName"].Value;
@@ -196,7 +205,7 @@ namespace System.DirectoryServices.ActiveDirectory
     /// <summary>
     /// The domain is the directory's entry of category domain.
     /// </summary>
-    public class Domain
+    public class Domain : IDisposable
     {
         private readonly DirectoryEntry entry;
 
@@ -219,12 +228,16 @@ namespace System.DirectoryServices.ActiveDirectory
         {
             return entry;
         }
+
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>
     /// The domain controller is the computer in the OU Domain Controllers.
     /// </summary>
-    public class DomainController
+    public class DomainController : IDisposable
     {
         private readonly DirectoryEntry entry;
 
@@ -246,6 +259,10 @@ namespace System.DirectoryServices.ActiveDirectory
         public DirectoryEntry GetDirectoryEntry()
         {
             return entry;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

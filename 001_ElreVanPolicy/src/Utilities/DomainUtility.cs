@@ -23,9 +23,8 @@ namespace ElreVan.Policy.Utilities
 
             sidSID = sid.ToString();
 
-            DirectoryEntry deUser = new DirectoryEntry("LDAP://<SID="+sidSID+">");
-
-            userDN = deUser.Properties["DistinguishedName"].Value.ToString(); 
+            using (DirectoryEntry deUser = new DirectoryEntry("LDAP://<SID="+sidSID+">"))
+                userDN = deUser.Properties["DistinguishedName"].Value.ToString(); 
 
             Tracer.LogExit(userDN, sidSID);
         }
@@ -87,18 +86,20 @@ namespace ElreVan.Policy.Utilities
 
             bool result = false;
 
-            SecurityIdentifier DomainSIDObject = new SecurityIdentifier(
-                (Byte[])(Domain.GetCurrentDomain().GetDirectoryEntry().Properties["objectSid"].Value), 
-                0
-                );
+            SecurityIdentifier DomainSIDObject;
+            using (Domain domain = Domain.GetCurrentDomain())
+            using (DirectoryEntry domainEntry = domain.GetDirectoryEntry())
+                DomainSIDObject = new SecurityIdentifier(
+                    (Byte[])(domainEntry.Properties["objectSid"].Value), 
+                    0
+                    );
         
             // Builds the Domain Admins SID from the domain SID.
             SecurityIdentifier LocalDomainAdminSIDObject = new SecurityIdentifier(WellKnownSidType.AccountDomainAdminsSid, DomainSIDObject);
 
-            DirectoryEntry LocalDomainAdminGroup = new DirectoryEntry(
+            using (DirectoryEntry LocalDomainAdminGroup = new DirectoryEntry(
                 "LDAP://<SID=" + LocalDomainAdminSIDObject.Value + ">"
-                );
-
+                ))
             // Checks direct members only; users in a nested group are not found.
             foreach (string memberDN in LocalDomainAdminGroup.Properties["member"])
             {
@@ -117,8 +118,10 @@ namespace ElreVan.Policy.Utilities
         public static string GetDomainControllerName()
         {
             Tracer.LogEntrace();
-            DomainController domainController = System.DirectoryServices.ActiveDirectory.DomainController.FindOne(new DirectoryContext(DirectoryContextType.Domain));
-            string name = domainController.GetDirectoryEntry().Properties["name"].Value.ToString();
+            string name;
+            using (DomainController domainController = System.DirectoryServices.ActiveDirectory.DomainController.FindOne(new DirectoryContext(DirectoryContextType.Domain)))
+            using (DirectoryEntry domainControllerEntry = domainController.GetDirectoryEntry())
+                name = domainControllerEntry.Properties["name"].Value.ToString();
             Tracer.LogExit(name);
             return name;
         }

@@ -72,6 +72,7 @@ namespace ElreVan.Policy.Utilities
                         // level 0.
                         debuggingLevel = (int)id;
                     }
+                    rKey.Close();
                 }
             }
             catch (Exception e)

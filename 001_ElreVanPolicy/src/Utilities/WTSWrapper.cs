@@ -44,7 +44,7 @@ namespace ElreVan.Policy.Utilities
 
         #region WTS API Wrapper Functions
 
-        [DllImport("Wtsapi32.dll")]
+        [DllImport("Wtsapi32.dll", SetLastError = true)]
         public static extern bool WTSQuerySessionInformation(IntPtr hServer, int sessionId, WTSInfoClass wtsInfoClass, out IntPtr ppBuffer, out uint pBytesReturned);
 
         [DllImport("Kernel32.dll")]
@@ -56,7 +56,7 @@ namespace ElreVan.Policy.Utilities
         [DllImport("wtsapi32.dll", SetLastError = true)]
         public static extern int WTSQueryUserToken(int sessionId, out IntPtr Token);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         public static extern int ProcessIdToSessionId(int dwProcessId, out int pSessionId);
         #endregion
 
@@ -85,8 +85,7 @@ namespace ElreVan.Policy.Utilities
                     }
                 }
 
-                // ProcessIdToSessionId returns zero on failure; no SetLastError is declared, so
-                // the error code read here may not be its own.
+                // ProcessIdToSessionId returns zero on failure and sets the error code read here.
                 if (ProcessIdToSessionId(explorerProcess.Id, out sessionId) == 0)
                 {
                     throw new Win32Exception(Marshal.GetLastWin32Error());
@@ -132,8 +131,11 @@ namespace ElreVan.Policy.Utilities
             IntPtr buffer = IntPtr.Zero;
             uint srcLen;
 
-            //Gets the properties
-            WTSQuerySessionInformation(IntPtr.Zero, sessionId, property, out buffer, out srcLen);
+            //Gets the properties; a session that does not exist or has ended fails here
+            if (!WTSQuerySessionInformation(IntPtr.Zero, sessionId, property, out buffer, out srcLen))
+            {
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            }
             // Read as ANSI, so characters outside the system code page may be lost.
             string sessionProperty = Marshal.PtrToStringAnsi(buffer);
             WTSFreeMemory(buffer);
