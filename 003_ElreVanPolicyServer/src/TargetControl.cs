@@ -42,6 +42,9 @@ namespace ElreVan.Policy.Server
         public void Initialize(Target packageTarget, Target scopeOfManagement) {
             this.target = packageTarget;
             this.scopeOfManagement = scopeOfManagement;
+            // Unchecked first, so the type refreshControl checks always fires its handler and
+            // reloads the names within this scope, also when that type was already checked.
+            rbDomain.Checked = rbOU.Checked = rbGroup.Checked = rbComputer.Checked = rbUser.Checked = false;
             refreshControl(); 
         }
         public TargetControl()
