@@ -86,18 +86,18 @@ namespace ElreVan.Policy
         /// </summary>
         public XmlElement GetXmlElement(XmlDocument xmlDocument)
         {
-            XmlElement pollingIntervalElement = xmlDocument.CreateElement("Command");
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "Executer", this.Executer);
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "Arguments", this.Arguments);
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "FileCopyOption", this.FileCopyOption.ToString());
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "FileOrFolderPath", this.FileOrFolderPath);
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "CopyTo", this.CopyTo);
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "RunInteractively", this.RunInteractively.ToString());
+            XmlElement commandElement = xmlDocument.CreateElement("Command");
+            XmlWrapper.AddElement(xmlDocument, commandElement, "Executer", this.Executer);
+            XmlWrapper.AddElement(xmlDocument, commandElement, "Arguments", this.Arguments);
+            XmlWrapper.AddElement(xmlDocument, commandElement, "FileCopyOption", this.FileCopyOption.ToString());
+            XmlWrapper.AddElement(xmlDocument, commandElement, "FileOrFolderPath", this.FileOrFolderPath);
+            XmlWrapper.AddElement(xmlDocument, commandElement, "CopyTo", this.CopyTo);
+            XmlWrapper.AddElement(xmlDocument, commandElement, "RunInteractively", this.RunInteractively.ToString());
             // SuccessCode must not be null here, or ToString throws.
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "SuccessCode", this.SuccessCode.ToString());
-            XmlWrapper.AddElement(xmlDocument, pollingIntervalElement, "QuitOnFailure", this.QuitOnFailure.ToString());
+            XmlWrapper.AddElement(xmlDocument, commandElement, "SuccessCode", this.SuccessCode.ToString());
+            XmlWrapper.AddElement(xmlDocument, commandElement, "QuitOnFailure", this.QuitOnFailure.ToString());
             
-            return pollingIntervalElement;
+            return commandElement;
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace ElreVan.Policy.Client
                 // processing.
                 if (args.Length > 0)
                 {
-                    bool isContinue = false;
+                    bool shouldQuit = false;
                     if (IsProcessAlreadyRunning())
                     {
 
@@ -34,12 +34,10 @@ namespace ElreVan.Policy.Client
                             // long time but this instance is waiting for the other instance to finish.
                             // so its ok to end this process.
                             Tracer.Log("The other instance of the process takes more than 5 min...Quiting this process");
-                            // Despite its name, setting isContinue to true means skip processing
-                            // and exit.
-                            isContinue = true;
+                            shouldQuit = true;
                         }
                     }
-                    if (!isContinue)
+                    if (!shouldQuit)
                     {
                         // An unknown mode argument is ignored silently.
                         if (args[0].Equals("Refresh", StringComparison.InvariantCultureIgnoreCase))

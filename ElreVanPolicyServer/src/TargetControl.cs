@@ -104,8 +104,8 @@ namespace ElreVan.Policy.Server
         /// </summary>
         private void updateTargetName(string scopeDN, string filter) {
             this.comboBoxTargetName.Items.Clear();
-            foreach (string stTName in ActiveDirectoryUtility.GetObjectDNList(scopeDN, filter)) {
-                this.comboBoxTargetName.Items.Add(stTName);
+            foreach (string targetDN in ActiveDirectoryUtility.GetObjectDNList(scopeDN, filter)) {
+                this.comboBoxTargetName.Items.Add(targetDN);
             }
             this.comboBoxTargetName.Text = "";
         }
