@@ -146,9 +146,9 @@ namespace ElreVan.Policy
         {
             Tracer.LogEntrace(time1, time2);
             bool result = false;
-            // Ticks are 100 ns units, so dividing by 10,000,000 gives whole seconds, truncated
-            // toward zero; e.g. a gap of 2,700.9 s becomes 2700.
-            long diff = (time1.Ticks - time2.Ticks) / 10000000; // secs
+            // Dividing by TicksPerSecond gives whole seconds, truncated toward zero; e.g. a gap
+            // of 2,700.9 s becomes 2700.
+            long diff = (time1.Ticks - time2.Ticks) / TimeSpan.TicksPerSecond; // secs
             // 2700 secs = 45 mins
             const long DIFF = 2700 + 1;
             // 45 mins +/-

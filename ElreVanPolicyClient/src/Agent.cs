@@ -232,7 +232,7 @@ namespace ElreVan.Policy.Client
         {
             Tracer.LogEntrace(policyMode, userSid, isDomainReachable);
             if(string.IsNullOrEmpty(userSid))
-                Logger.Log(string.Format("Computer Policy processing starts"),EventLogEntryType.Information);
+                Logger.Log("Computer Policy processing starts",EventLogEntryType.Information);
             else
                 Logger.Log(string.Format("User Policy processing starts for {0}", userSid), EventLogEntryType.Information);
 
@@ -265,7 +265,7 @@ namespace ElreVan.Policy.Client
                     }
                 }
                 if (string.IsNullOrEmpty(userSid))
-                    Logger.Log(string.Format("Computer Policy processing ends"), EventLogEntryType.Information);
+                    Logger.Log("Computer Policy processing ends", EventLogEntryType.Information);
                 else
                     Logger.Log(string.Format("User Policy processing ends for {0}", userSid), EventLogEntryType.Information);
            
