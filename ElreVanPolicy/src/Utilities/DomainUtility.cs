@@ -12,34 +12,34 @@ namespace ElreVan.Policy.Utilities
         /// Resolves the account to a SID, then binds to the directory object by SID to read its
         /// distinguished name.
         /// </summary>
-        public static void getUserDNAndSid(string userName, string domainName, out string userDN, out string sidSID)
+        public static void getUserDNAndSid(string userName, string domainName, out string userDN, out string userSid)
         {
             Tracer.LogEntrace(userName, domainName);
 
-            NTAccount sidHelper = new NTAccount(domainName, userName);
+            NTAccount account = new NTAccount(domainName, userName);
 
             // Translate throws when the account cannot be resolved.
-            SecurityIdentifier sid = (SecurityIdentifier)sidHelper.Translate(typeof(SecurityIdentifier));
+            SecurityIdentifier sid = (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
 
-            sidSID = sid.ToString();
+            userSid = sid.ToString();
 
-            using (DirectoryEntry deUser = new DirectoryEntry("LDAP://<SID="+sidSID+">"))
+            using (DirectoryEntry deUser = new DirectoryEntry("LDAP://<SID="+userSid+">"))
                 userDN = deUser.Properties["DistinguishedName"].Value.ToString(); 
 
-            Tracer.LogExit(userDN, sidSID);
+            Tracer.LogExit(userDN, userSid);
         }
 
-        public static void getUserSid(string userName, string domainName, out string sidSID)
+        public static void getUserSid(string userName, string domainName, out string userSid)
         {
             Tracer.LogEntrace(userName, domainName);
 
-            NTAccount sidHelper = new NTAccount(domainName, userName);
+            NTAccount account = new NTAccount(domainName, userName);
 
-            SecurityIdentifier sid = (SecurityIdentifier)sidHelper.Translate(typeof(SecurityIdentifier));
+            SecurityIdentifier sid = (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
 
-            sidSID = sid.ToString();
+            userSid = sid.ToString();
 
-            Tracer.LogExit(sidSID);
+            Tracer.LogExit(userSid);
         }
 
         /// <summary>
