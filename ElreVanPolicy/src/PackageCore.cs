@@ -19,9 +19,7 @@ namespace ElreVan.Policy
         public void LoadXml(string filePath)
         {
             Tracer.LogEntrace(filePath);
-            XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null;
-            using (Stream stream = File.OpenRead(filePath)) doc.Load(stream);
+            XmlDocument doc = XmlWrapper.Load(filePath);
 
             XmlElement packageNode = doc.DocumentElement;
             packageSchedule = Schedule.LoadXml((XmlElement)packageNode.GetElementsByTagName("Schedule").Item(0));

@@ -84,9 +84,7 @@ namespace ElreVan.Policy
         public void LoadXml(string filePath)
         {
             Tracer.LogEntrace(filePath);
-            XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null;
-            using (Stream stream = File.OpenRead(filePath)) doc.Load(stream);
+            XmlDocument doc = XmlWrapper.Load(filePath);
 
             XmlElement packagesNode = doc.DocumentElement;
             // A missing Version attribute throws a NullReferenceException and a non-numeric one a

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Xml;
 
 namespace ElreVan.Policy.Utilities
@@ -12,6 +13,18 @@ namespace ElreVan.Policy.Utilities
             XmlElement element = xmlDocument.CreateElement(name);
             element.InnerText = value;
             parent.AppendChild(element);
+        }
+
+        /// <summary>
+        /// Loads the file from a stream: Mono's XmlDocument.Load(path) turns a UNC path into a
+        /// file URI without the host.
+        /// </summary>
+        public static XmlDocument Load(string filePath)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            using (Stream stream = File.OpenRead(filePath)) doc.Load(stream);
+            return doc;
         }
     }
 }
